@@ -7,12 +7,8 @@ namespace CrystalDecisions.Enterprise.WebControls
     using System.Web.UI.WebControls;
     using System.IO;
     using CrystalDecisions.Enterprise;
-    using CrystalDecisions.Enterprise.InfoStore;
     using System.Web.UI.Design;
     using System.Drawing.Design;
-
-    [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-    public delegate void TreeViewResetHookHandler(object sender, TreeViewResetHookArgs e);
 
     public class TreeViewDesigner : ControlDesigner
     {
@@ -137,10 +133,6 @@ namespace CrystalDecisions.Enterprise.WebControls
         RepopulateParent,
         JavaScript
     }
-
-    public delegate void TreeNodeRepopulateEventHandler( object sender, TreeNodeRepopulateEventArgs e );
-
-    public delegate void TreeNodeEventHandler( object sender, TreeNodeEventArgs e );
 
     public delegate void TabButtonEventHandler(object sender, TabButtonEventArgs e);
 

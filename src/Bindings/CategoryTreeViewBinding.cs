@@ -4,7 +4,6 @@ using System.Globalization;
 
 // Third Party SDK Includes
 using CrystalDecisions.Enterprise;
-using CrystalDecisions.Enterprise.WebControls.Utils;
 
 namespace CrystalDecisions.Enterprise.WebControls.Bindings
 {
