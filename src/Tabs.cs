@@ -323,10 +323,14 @@ namespace CrystalDecisions.Enterprise.WebControls
 
 		internal object SaveViewState()
 		{
-			object[] state = new object[3];
+			object[] state = new object[7];
 			state[0] = Text;
 			state[1] = Value;
 			state[2] = Enabled;
+			state[3] = CustomHref;
+			state[4] = CustomTarget;
+			state[5] = MouseOver;
+			state[6] = MouseOut;
 			return state;
 		}
 
@@ -336,6 +340,10 @@ namespace CrystalDecisions.Enterprise.WebControls
 			Text = (string) viewState[0];
 			Value = (string) viewState[1];
 			Enabled = (bool) viewState[2];
+			CustomHref = (string) viewState[3];
+			CustomTarget = (string) viewState[4];
+			MouseOver = (string) viewState[5];
+			MouseOut = (string) viewState[6];
 		}
 	}
 }

@@ -698,8 +698,8 @@ namespace CrystalDecisions.Enterprise.WebControls
 
 		internal object SaveViewState(bool bSaveOwnStateOnly)
 		{
-			// Slot order must match LoadViewState exactly. CheckboxDisabled is not persisted.
-			object[] saveState = new object[13];
+			// Slot order must match LoadViewState exactly.
+			object[] saveState = new object[14];
 
 			saveState[0] = ID;
 			saveState[1] = Text;
@@ -713,6 +713,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 			saveState[9] = Expanded;
 			saveState[10] = Checkable;
 			saveState[11] = Checked;
+			saveState[13] = CheckboxDisabled;
 
 			if (!bSaveOwnStateOnly)
 			{
@@ -756,6 +757,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 			Expanded = (bool)values[9];
 			Checkable = (bool)values[10];
 			Checked = (bool)values[11];
+			CheckboxDisabled = (bool)values[13];
 
 			object childrenState = values[12];
 			// A null child state leaves the current children in place rather than clearing them.
