@@ -43,6 +43,16 @@ namespace WebControls.Tests
 			}
 		}
 
+		/// <summary>
+		/// Mono's LosFormatter with a MAC key modifier, as the callbacks use it, sets the
+		/// application's view state key at its first use: pages rendered before it would then
+		/// fail to post back. It is used once here, before any page.
+		/// </summary>
+		public Host()
+		{
+			new LosFormatter(true, "CrystalWebControl").Serialize(new StringWriter(), "");
+		}
+
 		public override object InitializeLifetimeService()
 		{
 			return null;
