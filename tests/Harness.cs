@@ -204,6 +204,24 @@ namespace WebControls.Tests
 			return response.Substring(separator + 1);
 		}
 
+		/// <summary>The unique id of the node that shows this text.</summary>
+		public string Node(string text)
+		{
+			return Regex.Match(Html, "id=\"([^\"]+)_Node\"[^>]*>(?:<[^>]+>)*" + Regex.Escape(text) + "<").Groups[1].Value;
+		}
+
+		/// <summary>The texts of the nodes, in the order they show.</summary>
+		public string Nodes
+		{
+			get
+			{
+				List<string> texts = new List<string>();
+				foreach (Match m in Regex.Matches(Html, "id=\"[^\"]+_Node\"[^>]*>(?:<[^>]+>)*([^<]*)<"))
+					texts.Add(m.Groups[1].Value);
+				return string.Join(", ", texts);
+			}
+		}
+
 		/// <summary>The text that the page's Log label shows.</summary>
 		public string Log
 		{
