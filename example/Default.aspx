@@ -11,10 +11,6 @@
 
 	static InfoStore Fill()
 	{
-		// Mono's LosFormatter with a MAC key modifier, as the trees' callbacks use it, sets the
-		// application's view state key at its first use; using it once here keeps the pages
-		// rendered before the first callback valid.
-		new LosFormatter(true, "CrystalWebControl").Serialize(new System.IO.StringWriter(), "");
 		InfoStore store = new InfoStore();
 		InfoObject user = new InfoObject(UserId, 19, "CrystalEnterprise.User", "Alice");
 		user.Properties.Add("SI_USERGROUPS", new int[] { 20 });

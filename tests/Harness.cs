@@ -17,6 +17,8 @@ namespace WebControls.Tests
 	/// <summary>
 	/// Runs the tests' pages through real ASP.NET in an application of their own: the test
 	/// assemblies are copied to its bin, and *.page requests make the page class of that name.
+	/// Its view state key is the one that Mono's LosFormatter sets at the first callback (see
+	/// example/web.config).
 	/// </summary>
 	public class Host : MarshalByRefObject
 	{
@@ -34,23 +36,13 @@ namespace WebControls.Tests
 					foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
 						File.Copy(dll, Path.Combine(dir, "bin", Path.GetFileName(dll)));
 					File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration>" + extraConfig +
-						"<system.web><httpHandlers><add verb=\"*\" path=\"*.page\" type=\"WebControls.Tests.PageFactory, WebControls.Tests\" />" +
+						"<system.web><machineKey validationKey=\"4372797374616C576562436F6E74726F6C\" /><httpHandlers><add verb=\"*\" path=\"*.page\" type=\"WebControls.Tests.PageFactory, WebControls.Tests\" />" +
 						"</httpHandlers></system.web></configuration>");
 					host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", dir);
 					hosts[extraConfig] = host;
 				}
 				return host;
 			}
-		}
-
-		/// <summary>
-		/// Mono's LosFormatter with a MAC key modifier, as the callbacks use it, sets the
-		/// application's view state key at its first use: pages rendered before it would then
-		/// fail to post back. It is used once here, before any page.
-		/// </summary>
-		public Host()
-		{
-			new LosFormatter(true, "CrystalWebControl").Serialize(new StringWriter(), "");
 		}
 
 		public override object InitializeLifetimeService()
