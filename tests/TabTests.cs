@@ -48,11 +48,34 @@ namespace WebControls.Tests
 			Assert.Equal("Tab Settings/;", client.Log);
 			Assert.Contains("&#39;0_0&#39;)\">Reports&nbsp;", client.Html);
 			Assert.DoesNotContain(">New</a>", client.Html);
+			client.Post();
+			Assert.Contains("&#39;0_0&#39;)\">Reports&nbsp;", client.Html);
 
 			client.PostBack("Tabs", "0_0");
 			client.PostBack("Tabs", "0_2_0");
 			Assert.Equal("Button New of Reports;", client.Log);
 			Assert.Contains("href=\"help.html\">Help</a>", client.Html);
+		}
+
+		[Fact]
+		public void SubTabButtonsAndDisabledItems()
+		{
+			Client client = new Client("TabsPage.page", "");
+			Assert.Contains(">Hidden</td>", client.Html);
+			Assert.Contains("\t\t\t\tAdmin&nbsp;\n", client.Html);
+			Assert.Contains("\t\t\t\t\t\tDelete\n", client.Html);
+			Assert.Contains("src=\"img/sbuttonld.gif\"", client.Html);
+
+			client.PostBack("Tabs", "0_1_0");
+			Assert.Equal("Tab Reports/Mine;", client.Log);
+			Assert.Contains("CrystalWebControl_doPostBack(&#39;Tabs&#39;,&#39;0_3_0_0&#39;)\">Share</a>", client.Html);
+			Assert.DoesNotContain(">New</a>", client.Html);
+			client.Post();
+			client.PostBack("Tabs", "0_3_0_0");
+			Assert.Equal("Button Share of Reports;", client.Log);
+			// a click on the selected tab goes back to its own buttons
+			client.PostBack("Tabs", "0_0");
+			Assert.Contains(">New</a>", client.Html);
 		}
 	}
 }
