@@ -1,7 +1,6 @@
 // Stand-in for the repository server, its client library and sign-in, which can't be had here:
 // an in-memory store that answers the queries the tree bindings build.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
