@@ -158,10 +158,9 @@ namespace CrystalDecisions.Enterprise.WebControls
 			writer.AddAttribute(HtmlTextWriterAttribute.Cellspacing,"2");
 			writer.AddAttribute(HtmlTextWriterAttribute.Border,"0");
 			writer.AddAttribute(HtmlTextWriterAttribute.Width,"100%");
-			// ToArgb gives eight hex digits with alpha first; Substring(2) drops the alpha byte.
-			// Example: White is ffffffff and becomes #ffffff. A color with alpha below 0x10 prints
-			// fewer than eight digits, so the cut lands in the wrong place.
-			writer.AddAttribute(HtmlTextWriterAttribute.Style,"background-color:#" + TabBarBackColor.ToArgb().ToString("x").Substring(2));
+			// ToArgb printed as eight hex digits puts alpha first; Substring(2) drops the alpha byte.
+			// Example: White is ffffffff and becomes #ffffff.
+			writer.AddAttribute(HtmlTextWriterAttribute.Style,"background-color:#" + TabBarBackColor.ToArgb().ToString("x8").Substring(2));
 			writer.RenderBeginTag(HtmlTextWriterTag.Table);
 			writer.RenderBeginTag(HtmlTextWriterTag.Tr);
 

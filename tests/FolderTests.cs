@@ -107,15 +107,18 @@ namespace WebControls.Tests
 		[Fact]
 		public void NextAndPreviousPageThroughTheChildrenAndSeenPagesComeFromTheCache()
 		{
-			Client client = new Client("BindingPage.page", "data=FolderTests.Store&type=Public&leaf=1&pageSize=2");
+			Client client = new Client("BindingPage.page", "data=FolderTests.Store&type=Public&leaf=1&pageSize=2&checks=1");
 			client.PostBack("Tree", "p_TreeRootNode_0");
 			client.PostBack("Tree", "p_TreeRootNode_0_101");
 			Assert.Equal("Public Folders, Alpha, Big, R1, R2, Next", client.Nodes);
+			client.Post("Tree_CheckLog", "TreeRootNode_0_101_111,", "Tree_CheckState", "c");
 			client.PostBack("Tree", "r_TreeRootNode_0_101," + client.Node("Next"));
 			Assert.Equal("Public Folders, Alpha, Big, Previous, R3, R4, Next", client.Nodes);
 			client.Query = client.Query.Replace("Store", "Grown");
 			client.PostBack("Tree", "r_TreeRootNode_0_101," + client.Node("Previous"));
 			Assert.Equal("Public Folders, Alpha, Big, R1, R2, Next", client.Nodes);
+			// R1 was checked before Next: the page left was saved with it
+			Assert.Contains("id=\"TreeRootNode_0_101_111_Chk\" onclick=\"onCheckboxClick(document.getElementById(&#39;TreeRootNode_0_101_111_Node&#39;),Tree_Data,&#39;TreeRootNode_0_101_111&#39;,this)\" checked=\"checked\"", client.Html);
 			client.PostBack("Tree", "r_TreeRootNode_0_101," + client.Node("Next"));
 			client.PostBack("Tree", "r_TreeRootNode_0_101," + client.Node("Next"));
 			// page 3 was not seen: it is queried, and R0 now comes first
