@@ -84,11 +84,11 @@ namespace CrystalDecisions.Enterprise.WebControls {
 			writer.RenderBeginTag(HtmlTextWriterTag.Td);
 
 			writer.AddAttribute(HtmlTextWriterAttribute.Class, ButtonCssPrefix + disabled );
-			writer.Write("<div class=\"" + ButtonCssPrefix + disabled + "\">");
+			writer.RenderBeginTag(HtmlTextWriterTag.Div);
 
 			base.Render(writer);
 	
-			writer.Write("</div>");
+			writer.RenderEndTag();
 
 			writer.RenderEndTag(); // Center button td container
 			

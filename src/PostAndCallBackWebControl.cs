@@ -29,7 +29,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 				{
 					return false;
 				}
-				return Page.Request.Browser.ActiveXControls ||	Page.Request.UserAgent.ToLower().IndexOf("gecko") >= 0	&& Page.Request.UserAgent.ToLower().IndexOf("safari") < 0;
+				return Page.Request.Browser.ActiveXControls ||	Page.Request.UserAgent != null && Page.Request.UserAgent.ToLower().IndexOf("gecko") >= 0	&& Page.Request.UserAgent.ToLower().IndexOf("safari") < 0;
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 		{
 			get
 			{
-				return	"<script language=\"javascript\">" + "var CrystalWebControl_theForm = document.forms['Form1'];</script>";
+				return	"<script language=\"javascript\">" + "var CrystalWebControl_theForm = document.forms['" + (null == Page.Form ? "Form1" : Page.Form.ClientID) + "'];</script>";
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 				// %2b into spaces. 
 				
 				string  pageUrl = getApplicationPath() + getRawUrl()   ;
-				pageUrl = pageUrl.Replace("'", "%27");
+				pageUrl = HttpUtility.JavaScriptStringEncode(pageUrl.Replace("'", "%27"));
 				return	"<script language=\"javascript\">" +
 					"var CrystalWebControl_PageUrl = '" + pageUrl + "';" +
 					"function CrystalWebControl_doCallBack(eventTarget, eventArgument)" +
@@ -85,20 +85,21 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"  xmlRequest.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded');" +
 					"  xmlRequest.send(postData);" +
 					"  var iResponseContentSep = xmlRequest.responseText.indexOf(',');" +
-					"  CrystalWebControl_theForm.CrystalWebControl_CALLBACKVIEWSTATE.value = " +
+					"  CrystalWebControl_theForm.elements[eventTarget + '_CALLBACKVIEWSTATE'].value = " +
 					"xmlRequest.responseText.substring(0, iResponseContentSep);" +
 					"  return xmlRequest.responseText.substring(iResponseContentSep + 1);" +
 					"}" +
 				"function CrystalWebControl_GetFormData(){" +	
 					"  count = CrystalWebControl_theForm.elements.length;" +
 					"  var element;" +
-                    "  re = new RegExp('\\\\x2B', 'g');" +
 					"  var data = '';" +
 					"  for (i = 0; i < count; i++) {" +
 					"    element = CrystalWebControl_theForm.elements[i];" +
 					"    if ((element.tagName.toLowerCase() == 'input')" +
-					" && (element.type.toLowerCase() != 'submit')) {"	+ 
-					"\t     data += element.name + '=' + element.value.replace(re, '%2B') + '&';" +
+					" && (element.type.toLowerCase() != 'submit')" +
+					" && ((element.type.toLowerCase() != 'checkbox' && element.type.toLowerCase() != 'radio') || element.checked)" +
+					" || (element.tagName.toLowerCase() == 'select') || (element.tagName.toLowerCase() == 'textarea')) {" +
+					"\t     data += element.name + '=' + encodeURIComponent(element.value) + '&';" +
 					"    }" +
 					"  }" +
 					"  return data;" +
@@ -204,7 +205,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 			Page.RegisterClientScriptBlock("CrystalWebControl_PostBack", PostBackScript);
 			Page.RegisterHiddenField("CrystalWebControl_EVENTTARGET", "");
 			Page.RegisterHiddenField("CrystalWebControl_EVENTARGUMENT", "");
-			Page.RegisterHiddenField("CrystalWebControl_CALLBACKVIEWSTATE", "");
+			Page.RegisterHiddenField(UniqueID + "_CALLBACKVIEWSTATE", "");
 		}
 
 		protected override void OnLoad(EventArgs e)
@@ -217,7 +218,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 				isCallBack = true;	
 			}
 
-			string savedViewState = Page.Request.Params.Get("CrystalWebControl_CALLBACKVIEWSTATE");
+			string savedViewState = Page.Request.Params.Get(UniqueID + "_CALLBACKVIEWSTATE");
 			if (savedViewState != null && savedViewState.Length > 0)
 			{
 				LoadCallBackViewState(DeserializeObject(savedViewState));
@@ -243,12 +244,13 @@ namespace CrystalDecisions.Enterprise.WebControls
 
 		protected override object SaveViewState()
 		{
-			return ForceNoCallBack;
+			return new Pair(base.SaveViewState(), ForceNoCallBack);
 		}
 
 		protected override void LoadViewState(object savedState)
 		{
-			ForceNoCallBack = (bool) savedState;
+			base.LoadViewState(((Pair) savedState).First);
+			ForceNoCallBack = (bool) ((Pair) savedState).Second;
 		}
 
 

@@ -392,12 +392,13 @@ namespace CrystalDecisions.Enterprise.WebControls
 		}
 
 		/// <summary>
-		/// The selected tab is stored by index, together with the collection's own state. An empty
-		/// collection stores -1.
+		/// The selected tab is stored by index, with the base control's state and the collection's
+		/// own state. An empty collection stores -1.
 		/// </summary>
 		protected override object SaveViewState() {
-			object[] result = new object[1];
+			object[] result = new object[2];
 			result[0] = Tabs.IndexOf(SelectedTab);
+			result[1] = base.SaveViewState();
 			return new Pair(result,Tabs.SaveViewState());
 		}
 
@@ -407,6 +408,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 		/// </summary>
 		protected override void LoadViewState(object savedState) {
 			object[] myState = (object[]) ((Pair)savedState).First;
+			base.LoadViewState(myState[1]);
 			Tabs.LoadViewState(((Pair)savedState).Second);
 			SelectedTab = (int) (myState[0]) >= 0 ? Tabs[(int) (myState[0])] : null;
 		}

@@ -501,7 +501,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					  "    uid," + 
 					  "    null" + 
 					  "  );":
-					  GetPostBackClientCall("'r_' + uid + ',null'")
+					  "CrystalWebControl_doPostBack(data.name,'r_' + uid + ',null')"
 					) +
 					"}" +
 					"</script>";
@@ -643,7 +643,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"  {" +
 					 ((ClientSelect)?
 					   "  selectNode(data, parentUid);":
-					   GetPostBackClientCall("'s_' + parentUid")
+					   "CrystalWebControl_doPostBack(data.name,'s_' + parentUid)"
 					 )+
 					"  }" +
 					"  else" +
@@ -1013,7 +1013,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"<script language=\"javascript\">" +
 					"function populateNode(children, data, node, name)" +
 					"{" +
-					"  var response = " + GetCallBackClientCall("'p,' + name") + ";" +
+					"  var response = CrystalWebControl_doCallBack(data.name,'p,' + name);" +
 					"  callBackCleanUp(data);" + // No longer need the logs.
 
 					"  if (response.charAt(0) == 's'){" +     // 's' == success response
@@ -1047,7 +1047,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"<script language=\"javascript\">" +
 					"function repopulateNode(children, data, node, name, srcName)" +
 					"{" +
-					"  var response = " + GetCallBackClientCall("'r,' + name + ',' + srcName") + ";" +
+					"  var response = CrystalWebControl_doCallBack(data.name,'r,' + name + ',' + srcName);" +
 					"  callBackCleanUp(data);" +   // No longer need the logs.
 
 					"  var img = getLineImage(name);" +
@@ -1339,7 +1339,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					Page.RegisterClientScriptBlock("TreeView_Populate", PopulateNodeScript);
 				if (ClientRepopulate)
 					Page.RegisterClientScriptBlock("TreeView_Repopulate", RepopulateNodeScript);
-				if (ClientToggle || ClientPopulate)
+				if (ClientToggle || ClientPopulate || ClientRepopulate)
 					Page.RegisterClientScriptBlock("TreeView_UpdateExpand", UpdateExpandStateScript);
 
 				if (SupportsCallBack)
@@ -1444,6 +1444,8 @@ namespace CrystalDecisions.Enterprise.WebControls
 				for (int i = 0; i < populateLog.Length-1; i++)
 				{
 					TreeNode node = getNodeFromUniqueID(populateLog[i]);
+					if (null == node)
+						continue;
 					node.setExpandState(expandState[i]);
 					AddToStateChangedNodesList(node);
 				}
@@ -1457,6 +1459,8 @@ namespace CrystalDecisions.Enterprise.WebControls
 				for (int i = 0; i < checkLog.Length-1; i++)	// pay attention: checkLog has on extra elt!
 				{
 					TreeNode node = getNodeFromUniqueID(checkLog[i]);
+					if (null == node)
+						continue;
 					node.Checked = ('c' == checkState[i]);
 					AddToStateChangedNodesList(node);
 				}

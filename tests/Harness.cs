@@ -192,7 +192,7 @@ namespace WebControls.Tests
 		{
 			string response = Send(Body(new[] { "CrystalWebControl_CALLBACKID", target, "CrystalWebControl_CALLBACKARG", argument }));
 			int separator = response.IndexOf(',');
-			fields["CrystalWebControl_CALLBACKVIEWSTATE"] = response.Substring(0, separator);
+			fields[target + "_CALLBACKVIEWSTATE"] = response.Substring(0, separator);
 			return response.Substring(separator + 1);
 		}
 

@@ -8,7 +8,8 @@ namespace WebControls.Tests
 {
 	/// <summary>
 	/// A tree filled by its own handlers: a (with a1, and a2 on demand), b on demand, c. With
-	/// server=1 the expand, collapse and select handlers are set, so those go to the server.
+	/// server=1 the expand, collapse and select handlers are set, so those go to the server;
+	/// two=1 adds a second tree filled the same way, and form=ID gives the form another id.
 	/// </summary>
 	public class TreePage : TestPage
 	{
@@ -18,6 +19,14 @@ namespace WebControls.Tests
 		{
 			Form1.Controls.Add(tree);
 			tree.TreeNodePopulate += Populate;
+			if (Request.QueryString["form"] != null)
+				Form1.ID = Request.QueryString["form"];
+			if (Request.QueryString["two"] != null)
+			{
+				TreeView tree2 = new TreeView { ID = "Tree2" };
+				Form1.Controls.Add(tree2);
+				tree2.TreeNodePopulate += Populate;
+			}
 			tree.TreeNodeRepopulate += (s, e) =>
 			{
 				Say("Repopulate " + e.Node.ID + " from " + (e.TriggerNode == null ? "null" : e.TriggerNode.ID));
@@ -31,8 +40,16 @@ namespace WebControls.Tests
 			tree.SelectedNodeChanged += (s, e) => Say("Selected " + tree.SelectedNode.ID);
 		}
 
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			if (!IsPostBack)
+				tree.ToolTip = "Tree of tests";
+		}
+
 		void Populate(object sender, TreeNodeEventArgs e)
 		{
+			TreeView tree = (TreeView)sender;
 			Say("Populate " + e.Node.ID);
 			if (e.Node != tree.RootNode)
 			{
@@ -64,6 +81,7 @@ namespace WebControls.Tests
 				// a1 is indented under a, which has siblings below it
 				Assert.Matches("<td><img src=\"lines/i.gif\" alt=\"\" border=\"0\" /></td><td><span id=\"TreeRootNode_a_a1_spare\">", html.Replace("\n", "").Replace("\t", ""));
 				Assert.Contains("id=\"TreeRootNode_a_children\" style=\"display:none\"", html);
+				Assert.Contains("id=\"Tree\" title=\"Tree of tests\"", html);
 			}
 		}
 
@@ -78,13 +96,17 @@ namespace WebControls.Tests
 			client.Post("Tree_PopulateLog", "TreeRootNode_a,", "Tree_ExpandState", "e");
 			Assert.Contains("id=\"TreeRootNode_a_children\" style=\"display:none\"", client.Html);
 			Assert.Equal("", client.Log);
+			// a node that is no longer in the tree is passed over
+			client.Post("Tree_PopulateLog", "TreeRootNode_gone,TreeRootNode_a,", "Tree_ExpandState", "cc");
+			Assert.Contains("id=\"TreeRootNode_a_children\" style=\"display:block\"", client.Html);
 		}
 
 		[Fact]
 		public void ServerExpandAndCollapseRaiseEvents()
 		{
-			Client client = new Client("TreePage.page", "server=1");
+			Client client = new Client("TreePage.page", "server=1&form=Main");
 			Assert.Contains("CrystalWebControl_doPostBack(&#39;Tree&#39;,&#39;t_TreeRootNode_a&#39;)", client.Html);
+			Assert.Contains("var CrystalWebControl_theForm = document.forms['Main'];", client.Html);
 			client.PostBack("Tree", "t_TreeRootNode_a");
 			Assert.Equal("Expanded a;", client.Log);
 			Assert.Contains("id=\"TreeRootNode_a_children\" style=\"display:block\"", client.Html);
@@ -135,6 +157,16 @@ namespace WebControls.Tests
 			gecko.Post();
 			Assert.Contains("id=\"TreeRootNode_b_x_Node\"", gecko.Html);
 			Assert.Contains("id=\"TreeRootNode_b_children\" style=\"display:block\"", gecko.Html);
+
+			// each tree keeps the state of its own callbacks; the page's address is written as a script string
+			gecko = new Client("TreePage.page", "two=1&dir=C:\\new", Client.Gecko);
+			Assert.Contains("var CrystalWebControl_PageUrl = 'TreePage.page?two=1&dir=C:\\\\new';", gecko.Html);
+			Assert.Contains("CrystalWebControl_doCallBack(data.name,'p,' + name)", gecko.Html);
+			gecko.CallBack("Tree", "p,TreeRootNode_b");
+			gecko.CallBack("Tree2", "p,Tree2RootNode_b");
+			gecko.Post();
+			Assert.Contains("id=\"TreeRootNode_b_x_Node\"", gecko.Html);
+			Assert.Contains("id=\"Tree2RootNode_b_x_Node\"", gecko.Html);
 		}
 
 		[Fact]
@@ -143,7 +175,7 @@ namespace WebControls.Tests
 			Client client = new Client("TreePage.page", "");
 			Assert.Contains("CrystalWebControl_doPostBack(&#39;Tree&#39;,&#39;r_TreeRootNode_a,TreeRootNode_a_a1&#39;)", client.Html);
 			Assert.Contains("function refreshTree(treeUid)", client.Html);
-			Assert.Contains("CrystalWebControl_doPostBack('Tree','r_' + uid + ',null')", client.Html);
+			Assert.Contains("CrystalWebControl_doPostBack(data.name,'r_' + uid + ',null')", client.Html);
 			client.PostBack("Tree", "r_TreeRootNode_a,TreeRootNode_a_a1");
 			Assert.Equal("Repopulate a from a1;", client.Log);
 			Assert.Contains(">Zeta</span>", client.Html);
@@ -152,6 +184,8 @@ namespace WebControls.Tests
 
 			Client gecko = new Client("TreePage.page", "", Client.Gecko);
 			Assert.Contains("javascript:repopulateNode(document.getElementById(&#39;TreeRootNode_a_children&#39;)", gecko.Html);
+			// with server expand handlers the repopulate script still finds the expand functions
+			Assert.Contains("function enableNodeExpand(name)", new Client("TreePage.page", "server=1", Client.Gecko).Html);
 			string answer = gecko.CallBack("Tree", "r,TreeRootNode_a,null");
 			Assert.StartsWith("s,", answer);
 			Assert.Contains("id=\"TreeRootNode_a_z_Node\"", answer);
@@ -168,6 +202,8 @@ namespace WebControls.Tests
 			Assert.Contains("<input type=\"checkbox\" id=\"TreeRootNode_a_Chk\" onclick=\"onCheckboxClick(document.getElementById(&#39;TreeRootNode_a_Node&#39;),Tree_Data,&#39;TreeRootNode_a&#39;,this)\" checked=\"checked\" />", client.Html);
 			client.Post("Tree_CheckLog", "TreeRootNode_a,", "Tree_CheckState", "u");
 			Assert.DoesNotContain("checked=\"checked\"", client.Html);
+			client.Post("Tree_CheckLog", "TreeRootNode_gone,TreeRootNode_a,", "Tree_CheckState", "cc");
+			Assert.Contains("checked=\"checked\"", client.Html);
 		}
 	}
 
