@@ -17,7 +17,7 @@ namespace CrystalDecisions.Enterprise.WebControls
             StringWriter sw = new StringWriter();
             HtmlTextWriter tw = new HtmlTextWriter(sw);
             // Stored in a field because UpdateTree works on the same instance across all stages.
-            tv = (TreeView)(object)Component;
+            tv = (TreeView)Component;
 
             tv.RenderBeginTag(tw);
             // Six stages build one preview: a lone node, collapsed and expanded with a child, then

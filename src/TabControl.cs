@@ -430,15 +430,15 @@ namespace CrystalDecisions.Enterprise.WebControls
 				case 0:	currentTab.SelectedSubTab = null;
 						OnActiveTabChanged(new TabEventArgs(currentTab));
 						break;
-				case 1:  currentTab.SelectedSubTab = ((Tab) currentTab.SubTabs[int.Parse(allArgs[2])]);
+				case 1:  currentTab.SelectedSubTab = currentTab.SubTabs[int.Parse(allArgs[2])];
 						OnActiveTabChanged(new TabEventArgs(currentTab));
 						break;
-				case 2:  OnButtonClicked(new TabButtonEventArgs((TabButton) currentTab.TabButtons[int.Parse(allArgs[2])],currentTab));
+				case 2:  OnButtonClicked(new TabButtonEventArgs(currentTab.TabButtons[int.Parse(allArgs[2])],currentTab));
 						break;
 				// The button index is read from the fourth part; the third part (the sub tab
 				// index) is not used, so the current SelectedSubTab decides which sub tab's
 				// buttons are looked up.
-				case 3:  OnButtonClicked(new TabButtonEventArgs((TabButton) currentTab.SelectedSubTab.TabButtons[int.Parse(allArgs[3])],currentTab));
+				case 3:  OnButtonClicked(new TabButtonEventArgs(currentTab.SelectedSubTab.TabButtons[int.Parse(allArgs[3])],currentTab));
 						break;
 
 			}

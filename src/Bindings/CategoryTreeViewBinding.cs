@@ -516,7 +516,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 		{
 			get
 			{
-				return ((CrystalDecisions.Enterprise.Identity)Identity).UserRootCategoryID;
+				return Identity.UserRootCategoryID;
 			} // get
 		} // property
 	} // class

@@ -644,7 +644,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 		{
 			get
 			{
-				return ((CrystalDecisions.Enterprise.Identity)Identity).UserRootFolderID;
+				return Identity.UserRootFolderID;
 			} // get
 		} // property
 
@@ -652,7 +652,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 		{
 			get
 			{
-				return ((CrystalDecisions.Enterprise.Identity)Identity).UserInboxFolderID;
+				return Identity.UserInboxFolderID;
 			} // get
 		} // property
 		#endregion
