@@ -29,8 +29,7 @@ namespace CrystalDecisions.Enterprise.WebControls
             }
             tv.RenderEndTag(tw);
 
-            string html = sw.ToString();
-            return html;
+            return sw.ToString();
         }
 
         /// <summary>

@@ -134,17 +134,12 @@ namespace CrystalDecisions.Enterprise.WebControls
 
 		private string getRawUrl()
 		{				
-			string result = "";
-				
-
 			string rawUrl = Page.Request.RawUrl;			
 
 			string appPath = Page.Request.ApplicationPath;
 			int start = appPath.EndsWith("/") ? appPath.Length : appPath.Length + 1;
 
-			result =   rawUrl.Substring( start );
-		
-			return result;
+			return rawUrl.Substring( start );
 		}	
 
 	

@@ -261,7 +261,6 @@ namespace CrystalDecisions.Enterprise.WebControls
 				if (tabButton.MouseOut.Length > 0)
 					writer.AddAttribute("onMouseOut",tabButton.MouseOut);
 
-				// A div is needed to force block mode so the coloured border shows.
 				writer.RenderBeginTag("div ");
                 
 				// Disabled buttons are written as plain text; the anchor is opened and closed only
