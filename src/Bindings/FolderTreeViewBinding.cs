@@ -427,7 +427,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 				, CrystalDecisions.Enterprise.ResourceManager.GetString(
 					"IDS_DEFAULT_MY_FOLDERS_TEXT", Culture)
 				, null, null );
-			retVal.ImageUrl = m_imageUrlPrefix + "folder.gif";
+			retVal.ImageUrl = m_imageUrlPrefix + TreeViewBindingImages.IMG_TOP_LEVEL_NODE;
 			retVal.PopulateOnDemand = true;
 			retVal.SelectAction = NodeActionType.None;
 
@@ -446,7 +446,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 				, CrystalDecisions.Enterprise.ResourceManager.GetString(
 					"IDS_DEFAULT_MY_GROUPS_TEXT", Culture)
 				, null, null);
-			retVal.ImageUrl = m_imageUrlPrefix + "folder.gif";
+			retVal.ImageUrl = m_imageUrlPrefix + TreeViewBindingImages.IMG_TOP_LEVEL_NODE;
 			retVal.PopulateOnDemand = true;
 			retVal.SelectAction = NodeActionType.None;
 
@@ -600,7 +600,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 				retVal.SelectAction = NodeActionType.None;
 
 			retVal.PopulateOnDemand = true;
-			retVal.ImageUrl = m_imageUrlPrefix + "folder.gif";
+			retVal.ImageUrl = m_imageUrlPrefix + TreeViewBindingImages.IMG_TOP_LEVEL_NODE;
 
 			return retVal;
 		} // method

@@ -172,7 +172,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 
         protected virtual string getUnknownImageUrl()
         {
-            return "object.gif";
+            return TreeViewBindingImages.IMG_UNKNOWN;
         }
 
         protected virtual void populateNode(TreeNode curNode, InfoObject infoObj) { }

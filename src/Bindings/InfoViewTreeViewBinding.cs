@@ -259,7 +259,7 @@ namespace CrystalDecisions.Enterprise.WebControls.Bindings
 			// populated.
 			TreeNode homeNode = createTopLevelTreeNode(ID_HOME, ResourceManager.GetString("IDS_DEFAULT_ROOT_FOLDER_TEXT", Culture), null, null);
 
-			homeNode.ImageUrl = m_imageUrlPrefix + "home.gif";
+			homeNode.ImageUrl = m_imageUrlPrefix + TreeViewBindingImages.IMG_HOME;
 			homeNode.Expanded = true;
 
 			homeNode.SelectAction = NodeActionType.JavaScript;
