@@ -459,8 +459,8 @@ namespace CrystalDecisions.Enterprise.WebControls
 			}
 		}
 
-		private string getStateExt(TabButton tab) {
-			if (!tab.Enabled) {
+		private string getStateExt(TabButton tabButton) {
+			if (!tabButton.Enabled) {
 				return "d";
 			} else {
 				return "";
