@@ -163,7 +163,16 @@ namespace CrystalDecisions.Enterprise.WebControls
 
 		public string GetPostBackClientCall(string arg)
 		{
-			return "CrystalWebControl_doPostBack('" + UniqueID + "'," + arg + ")";
+			return GetPostBackClientCall("'" + UniqueID + "'", arg);
+		}
+
+		/// <summary>
+		/// target is a script expression that gives the control's UniqueID in the browser, for
+		/// script shared by several controls.
+		/// </summary>
+		protected string GetPostBackClientCall(string target, string arg)
+		{
+			return "CrystalWebControl_doPostBack(" + target + "," + arg + ")";
 		}
 
 		public string GetCallBackClientHyperlink(string arg)
@@ -173,11 +182,16 @@ namespace CrystalDecisions.Enterprise.WebControls
 
 		public string GetCallBackClientCall(string arg)
 		{
+			return GetCallBackClientCall("'" + UniqueID + "'", arg);
+		}
+
+		protected string GetCallBackClientCall(string target, string arg)
+		{
 			if (SupportsCallBack) 
 			{
-				return "CrystalWebControl_doCallBack('" + UniqueID + "'," + arg + ")";
+				return "CrystalWebControl_doCallBack(" + target + "," + arg + ")";
 			}
-			return GetPostBackClientCall(arg);
+			return GetPostBackClientCall(target, arg);
 		}
 
         protected override void OnPreRender(EventArgs e)

@@ -501,7 +501,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					  "    uid," + 
 					  "    null" + 
 					  "  );":
-					  "CrystalWebControl_doPostBack(data.name,'r_' + uid + ',null')"
+					  GetPostBackClientCall("data.name", "'r_' + uid + ',null'")
 					) +
 					"}" +
 					"</script>";
@@ -643,7 +643,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"  {" +
 					 ((ClientSelect)?
 					   "  selectNode(data, parentUid);":
-					   "CrystalWebControl_doPostBack(data.name,'s_' + parentUid)"
+					   GetPostBackClientCall("data.name", "'s_' + parentUid")
 					 )+
 					"  }" +
 					"  else" +
@@ -1013,7 +1013,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"<script language=\"javascript\">" +
 					"function populateNode(children, data, node, name)" +
 					"{" +
-					"  var response = CrystalWebControl_doCallBack(data.name,'p,' + name);" +
+					"  var response = " + GetCallBackClientCall("data.name", "'p,' + name") + ";" +
 					"  callBackCleanUp(data);" + // No longer need the logs.
 
 					"  if (response.charAt(0) == 's'){" +     // 's' == success response
@@ -1047,7 +1047,7 @@ namespace CrystalDecisions.Enterprise.WebControls
 					"<script language=\"javascript\">" +
 					"function repopulateNode(children, data, node, name, srcName)" +
 					"{" +
-					"  var response = CrystalWebControl_doCallBack(data.name,'r,' + name + ',' + srcName);" +
+					"  var response = " + GetCallBackClientCall("data.name", "'r,' + name + ',' + srcName") + ";" +
 					"  callBackCleanUp(data);" +   // No longer need the logs.
 
 					"  var img = getLineImage(name);" +
